@@ -1,0 +1,25 @@
+using Microsoft.AspNetCore.Http;
+
+namespace galvotro.Models
+{
+    public class AssignmentViewModel
+    {
+        public int CourseId { get; set; }
+        public string AssignmentTitle { get; set; }
+        public string? AssignmentDescription { get; set; }
+
+        public IFormFile AssignmentFile { get; set; }
+        public DateTime? CreateIn { get; set; }
+        public string CreatedBy { get; set; }
+    }
+
+    public class AssignmentDto {
+        public int CourseId { get; set; }
+        public string AssignmentTitle { get; set; }
+        public string? AssignmentDescription { get; set; }
+
+        public string AssignmentFileImageBase64 { get; set; }
+        public DateTime? CreateIn { get; set; }
+        public string CreatedBy { get; set; }
+    }
+}

@@ -1,0 +1,6 @@
+namespace galvotro.Models
+{
+    public class Chatbotcs
+    {
+    }
+}

@@ -1,0 +1,9 @@
+namespace galvotro.Models
+{
+    public enum Priority
+    {
+        Low,
+        Medium,
+        High
+    }
+}

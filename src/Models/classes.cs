@@ -1,0 +1,8 @@
+namespace galvotro.Models
+{
+    public class classes
+    {
+        public int id { get; set; }
+        public string name { get; set; }
+    }
+}
