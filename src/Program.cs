@@ -38,6 +38,8 @@ internal class Program
         builder.Services.AddSwaggerGen();
 
         builder.Services.AddDbContext<galvotro.Data.IssueDbContext>(o => {
+            var sqlite = builder.Configuration.GetConnectionString("Sqlite");
+            if (sqlite != null) o.UseSqlite(sqlite); else
             o.UseSqlServer(builder.Configuration.GetConnectionString("SqlServer"));
         }, ServiceLifetime.Scoped);
         //connect to the database
@@ -59,6 +61,9 @@ internal class Program
              });
 
         var app = builder.Build();
+
+        using (var scope = app.Services.CreateScope())
+            scope.ServiceProvider.GetRequiredService<galvotro.Data.IssueDbContext>().Database.EnsureCreated();
 
         // Configure the HTTP request pipeline.
         if (app.Environment.IsDevelopment())

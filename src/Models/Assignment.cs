@@ -2,6 +2,17 @@ using Microsoft.AspNetCore.Http;
 
 namespace galvotro.Models
 {
+    public class Assignment
+    {
+        public int AssignmentId { get; set; }
+        public int CourseId { get; set; }
+        public string AssignmentTitle { get; set; }
+        public string? AssignmentDescription { get; set; }
+        public byte[]? AssignmentFile { get; set; }
+        public DateTime? CreateIn { get; set; }
+        public string CreatedBy { get; set; }
+    }
+
     public class AssignmentViewModel
     {
         public int CourseId { get; set; }

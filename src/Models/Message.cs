@@ -10,8 +10,8 @@ namespace galvotro.Models
 
         public string? Text { get; set; }
         public DateTime TimeSent { get; set; }
-        public Usere Sender { get; set; }
+        public Users Sender { get; set; }
 
-        public Usere Receiver { get; set; }
+        public Users Receiver { get; set; }
     }
 }
