@@ -84,7 +84,7 @@ namespace galvotro.Controllers
         }
 
         [HttpGet]
-        public async Task<IActionResult> GetApplications(string college)
+        public async Task<IActionResult> GetApplications(string? college)
         {
             var query = _context.Applications.AsQueryable();
 

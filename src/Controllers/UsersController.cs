@@ -336,7 +336,7 @@ namespace galvotro.Controllers
             });
         }
 
-        private string GetContentType(byte[] fileBytes)
+        private static string GetContentType(byte[] fileBytes)
         {
             if (fileBytes.Length < 4) return "application/octet-stream";
 
