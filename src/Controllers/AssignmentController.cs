@@ -63,6 +63,13 @@ namespace galvotro.Controllers
                     IsRead = false
                 };
                 _context.Notifications.Add(notification);
+                _context.assignmentdgree.Add(new assignmentdgree
+                {
+                    studantid = id ?? 0,
+                    assignmentid = Assignment.AssignmentId,
+                    courseid = model.CourseId,
+                    Assignmentfile = Assignment.AssignmentFile
+                });
             }
 
             await _context.SaveChangesAsync();          
