@@ -74,6 +74,8 @@ internal class Program
 
         app.UseHttpsRedirection();
         app.UseCors("AllowFrontend"); // Apply the CORS policy
+        app.UseRouting();
+        app.UseAuthentication();
         app.UseAuthorization();
 
 
@@ -88,11 +90,6 @@ internal class Program
             }
         });
 
-        app.UseRouting();
-        app.UseAuthentication();
-
-        app.Run();
-
         app.UseStaticFiles();
 
         app.UseStaticFiles(new StaticFileOptions {
@@ -101,5 +98,6 @@ internal class Program
             RequestPath = "/uploads"
         });
 
+        app.Run();
     }
 }

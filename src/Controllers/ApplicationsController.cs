@@ -22,6 +22,7 @@ namespace galvotro.Controllers
         {
             try
             {
+                using var transaction = await _context.Database.BeginTransactionAsync();
                 _context.Applications.Add(application);
                 await _context.SaveChangesAsync();
 
@@ -44,6 +45,7 @@ namespace galvotro.Controllers
                     }
                     await _context.SaveChangesAsync();
                 }
+                await transaction.CommitAsync();
 
                 return Ok(new { application.Id, Message = "تم الحفظ بنجاح ✅" });
             }

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Security.Claims;
 using System.Threading.Tasks;
 using galvotro.Data;
 using galvotro.Models;
@@ -291,7 +292,7 @@ namespace galvotro.Controllers
                 });
             }
 
-            // 1. Check if any user with that ID is an admin
+            // 1. Check if the caller is an admin among those IDs
             var users = await _context.Users
                 .Where(u => createdby.Contains(u.Id))
                 .ToListAsync();
@@ -306,7 +307,7 @@ namespace galvotro.Controllers
                 });
             }
 
-            var isAdmin = users.Any(u => u.UserRole == "1");
+            var isAdmin = users.Any(u => u.UserRole == "1" && u.Email == User.FindFirstValue("Email"));
 
             List<Course> courses;
 
@@ -383,7 +384,7 @@ namespace galvotro.Controllers
                 });
             }
 
-            // 1. Check if any user with that ID is an admin
+            // 1. Check if the caller is an admin among those IDs
             var users = await _context.Users
                 .Where(u => createdby.Contains(u.Id))
                 .ToListAsync();
@@ -398,7 +399,7 @@ namespace galvotro.Controllers
                 });
             }
 
-            var isAdmin = users.Any(u => u.UserRole == "1");
+            var isAdmin = users.Any(u => u.UserRole == "1" && u.Email == User.FindFirstValue("Email"));
 
             List<Course> courses;
 

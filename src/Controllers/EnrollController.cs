@@ -2,6 +2,7 @@ using Microsoft.AspNetCore.Mvc;
 using galvotro.Data;
 using galvotro.Models;
 using Microsoft.EntityFrameworkCore;
+using System.Security.Claims;
 
 namespace galvotro.Controllers
 {
@@ -125,7 +126,7 @@ namespace galvotro.Controllers
             // Step 1: Fetch raw data from DB
 
 
-            if (userRole == "1") // Teacher
+            if (userRole == "1" && await _context.Users.AnyAsync(u => u.UserRole == "1" && u.Email == User.FindFirstValue("Email"))) // Teacher
             {
                 enrollList = await _context.Enrollview.ToListAsync(); // Fetch all data for teacher
             }

@@ -58,6 +58,7 @@ namespace galvotro.Controllers
         [ProducesResponseType(400)]
         public async Task<IActionResult> Update(int id, Issue issue)
         {
+            if (id != issue.Id) return BadRequest();
             _context.Entry(issue).State = EntityState.Modified;
             await _context.SaveChangesAsync();
 

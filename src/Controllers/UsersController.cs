@@ -11,6 +11,7 @@ using Microsoft.AspNetCore.Hosting;
 using Microsoft.AspNetCore.Http;
 using Microsoft.Extensions.Configuration;
 using System.IO;
+using System.Security.Claims;
 namespace galvotro.Controllers
 {
     [ApiController]
@@ -43,6 +44,9 @@ namespace galvotro.Controllers
             {
                 return Conflict("Email already exists.");
             }
+
+            if (user.UserRole == "1" && !await _context.Users.AnyAsync(u => u.UserRole == "1" && u.Email == User.FindFirstValue("Email")))
+                return Forbid();
 
             user.CreatedAt = DateTime.Now;
 
@@ -97,7 +101,7 @@ namespace galvotro.Controllers
             }
 
             // ตรวจสอบบทบาทของผู้ใช้
-            var isMasterAdmin = users.Any(u => u.UserRole == "1");
+            var isMasterAdmin = users.Any(u => u.UserRole == "1" && u.Email == User.FindFirstValue("Email"));
 
             List<Users> students;
 
@@ -227,8 +231,14 @@ namespace galvotro.Controllers
                 return NotFound();
             }
 
+            var caller = await _context.Users.FirstOrDefaultAsync(u => u.Email == User.FindFirstValue("Email"));
+            if (caller == null || caller.Id != id && caller.UserRole != "1")
+                return Forbid();
+
             if (!string.IsNullOrEmpty(dto.Email))
             {
+                if (await _context.Users.AnyAsync(u => u.Email == dto.Email && u.Id != id))
+                    return Conflict("Email already exists.");
                 user.Email = dto.Email;
             }
 
@@ -252,7 +262,7 @@ namespace galvotro.Controllers
                 user.Classroom = dto.Classroom;
             }
 
-            if (dto.userRole != null)
+            if (dto.userRole != null && caller.UserRole == "1")
             {
                 user.UserRole = dto.userRole;
             }
@@ -282,7 +292,8 @@ namespace galvotro.Controllers
                 CreatedAt = DateTime.Now
             };
 
-            _context.Notifications.Add(notification);
+            if (dto.countofapprove.HasValue)
+                _context.Notifications.Add(notification);
             await _context.SaveChangesAsync(); // Save notification
 
             return NoContent();
@@ -301,6 +312,7 @@ namespace galvotro.Controllers
         public async Task<IActionResult> getstudent()
         {
             var users = await _context.Users
+                    .Where(u => u.UserRole == "student")
                     .Select(u => new
                     {
                         u.Id,
@@ -371,8 +383,14 @@ namespace galvotro.Controllers
                 return NotFound();
             }
 
+            var caller = await _context.Users.FirstOrDefaultAsync(u => u.Email == User.FindFirstValue("Email"));
+            if (caller == null || caller.Id != id && caller.UserRole != "1")
+                return Forbid();
+
             if (!string.IsNullOrEmpty(dto.Email))
             {
+                if (await _context.Users.AnyAsync(u => u.Email == dto.Email && u.Id != id))
+                    return Conflict("Email already exists.");
                 user.Email = dto.Email;
             }
 
@@ -396,7 +414,7 @@ namespace galvotro.Controllers
                 user.Classroom = dto.Classroom;
             }
 
-            if (dto.userRole != null)
+            if (dto.userRole != null && caller.UserRole == "1")
             {
                 user.UserRole = dto.userRole;
             }
@@ -447,7 +465,7 @@ namespace galvotro.Controllers
                 uploadsRoot += Path.DirectorySeparatorChar;
             }
 
-            var filePath = Path.GetFullPath(Path.Combine(uploadsRoot, fileName));
+            var filePath = Path.GetFullPath(Path.Combine(uploadsRoot, $"{Guid.NewGuid()}_{fileName}"));
             if (!filePath.StartsWith(uploadsRoot, StringComparison.Ordinal))
             {
                 return BadRequest("Invalid file name.");

@@ -85,6 +85,9 @@ namespace galvotro.Controllers
             if (classes == null)
                 return NotFound();
 
+            if (await _context.classes.AnyAsync(c => c.name == dto.name && c.id != id))
+                return Conflict("classes already exists.");
+
             // Update only provided fields
             if (!string.IsNullOrEmpty(dto.name))
                 classes.name = dto.name;

@@ -1,5 +1,6 @@
 using System.ComponentModel.DataAnnotations;
 using System.ComponentModel.DataAnnotations.Schema;
+using System.Text.Json.Serialization;
 
 namespace galvotro.Models
 {
@@ -19,6 +20,7 @@ namespace galvotro.Models
 
         public string Email { get; set; }
 
+        [JsonIgnore(Condition = JsonIgnoreCondition.WhenWriting)]
         public string PasswordHash { get; set; }
 
         public string UserRole { get; set; }

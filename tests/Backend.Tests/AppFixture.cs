@@ -1,6 +1,7 @@
 using System.Net.Http.Json;
 using System.Text.Json;
 using galvotro.Data;
+using galvotro.Models;
 using Microsoft.AspNetCore.Mvc.Testing;
 using Microsoft.Data.Sqlite;
 using Microsoft.Extensions.DependencyInjection;
@@ -45,6 +46,22 @@ public class AppFixture : IDisposable
             fullname = role + " name", cratedby, workplace = "w", skills = "s", countofapprove
         });
         return (await Json(r)).GetProperty("id").GetInt32();
+    }
+
+    // No one registers an administrator without being one: the first is made in the database.
+    public int NewAdmin() => Db(d => d.Users.Add(new Users
+    {
+        Email = $"{Guid.NewGuid()}@x", PasswordHash = "pw", UserRole = "1", phone = "1", fullname = "admin", cratedby = "0", workplace = "w", skills = "s"
+    })).Entity.Id;
+
+    // A client that sends the token the user got at log-in, as the front end does.
+    public async Task<HttpClient> LoggedIn(int id)
+    {
+        var login = new { Email = Db(d => d.Users.Find(id)!.Email), PasswordHash = "pw" };
+        var token = (await Json(await Client.PostAsJsonAsync("/api/Users/LoginUser", login))).GetProperty("token").GetString();
+        var client = Factory.CreateClient();
+        client.DefaultRequestHeaders.Authorization = new("Bearer", token);
+        return client;
     }
 
     public Task<HttpResponseMessage> PostCourse(int createdby, string title = "Math", string path = "/api/Courses") =>

@@ -12,9 +12,9 @@ public class CoursesTests : IClassFixture<AppFixture>
 
     private Course Course(int id) => fx.Db(d => d.Courses.Find(id)!);
 
-    private async Task<List<int>> Ids(string query)
+    private async Task<List<int>> Ids(string query, HttpClient? client = null)
     {
-        var json = await Json(await fx.Client.GetAsync("/api/Courses/" + query));
+        var json = await Json(await (client ?? fx.Client).GetAsync("/api/Courses/" + query));
         var list = json.ValueKind == JsonValueKind.Array ? json : json.GetProperty("data");
         return list.EnumerateArray().Select(c => c.GetProperty("courseId").GetInt32()).ToList();
     }
@@ -59,19 +59,21 @@ public class CoursesTests : IClassFixture<AppFixture>
         await fx.PostCourse(teacher, "Ended");
         var endedId = fx.Db(d => d.Courses.Single(c => c.CourseTitle == "Ended").CourseId);
         fx.Db(d => d.Courses.Find(endedId)!.status = 3);
-        var admin = await fx.NewUser("1");
+        var admin = fx.NewAdmin();
+        var asAdmin = await fx.LoggedIn(admin);
 
         Assert.Equal(new[] { mine }, await Ids($"GetCoursesByCreator?createdby={teacher}"));
-        var all = await Ids($"GetCoursesByCreator?createdby={admin}");
+        var all = await Ids($"GetCoursesByCreator?createdby={admin}", asAdmin);
         Assert.Contains(others, all);
         Assert.DoesNotContain(endedId, all);
         Assert.Equal(new[] { mine, endedId }, await Ids($"GetCoursesByCreatorOLD?createdby={teacher}"));
-        Assert.Contains(endedId, await Ids($"GetCoursesByCreatorOLD?createdby={admin}"));
+        Assert.Contains(endedId, await Ids($"GetCoursesByCreatorOLD?createdby={admin}", asAdmin));
 
         foreach (var action in new[] { "GetCoursesByCreator", "GetCoursesByCreatorOLD" })
         {
             Assert.Equal(HttpStatusCode.BadRequest, (await fx.Client.GetAsync($"/api/Courses/{action}")).StatusCode);
             Assert.Equal(HttpStatusCode.NotFound, (await fx.Client.GetAsync($"/api/Courses/{action}?createdby=999999")).StatusCode);
+            Assert.Equal(HttpStatusCode.NotFound, (await fx.Client.GetAsync($"/api/Courses/{action}?createdby={admin}")).StatusCode);
             Assert.Equal(HttpStatusCode.NotFound, (await fx.Client.GetAsync($"/api/Courses/{action}?createdby={await fx.NewUser("teacher")}")).StatusCode);
         }
     }

@@ -35,13 +35,14 @@ public class EnrollTests : IClassFixture<AppFixture>
             first.GetProperty("status").GetString()));
         Assert.Equal(HttpStatusCode.NotFound, (await fx.Client.GetAsync("/api/Enroll/GetEnrollByStudentId?studentid=999999")).StatusCode);
 
-        async Task<List<int>> List(string query) => (await Json(await fx.Client.GetAsync("/api/Enroll/GetEnrollByStudentIdList?" + query)))
+        async Task<List<int>> List(string query, HttpClient? client = null) => (await Json(await (client ?? fx.Client).GetAsync("/api/Enroll/GetEnrollByStudentIdList?" + query)))
             .GetProperty("data").EnumerateArray().Select(e => e.GetProperty("id").GetInt32()).ToList();
         Assert.Equal(new[] { id }, await List($"createdby={teacher}&userRole=teacher"));
-        var all = await List("createdby=0&userRole=1");
+        var all = await List("createdby=0&userRole=1", await fx.LoggedIn(fx.NewAdmin()));
         Assert.Contains(id, all);
         Assert.Contains(elsewhere, all);
         Assert.Equal(HttpStatusCode.NotFound, (await fx.Client.GetAsync("/api/Enroll/GetEnrollByStudentIdList?createdby=999999&userRole=teacher")).StatusCode);
+        Assert.Equal(HttpStatusCode.NotFound, (await fx.Client.GetAsync("/api/Enroll/GetEnrollByStudentIdList?createdby=0&userRole=1")).StatusCode);
     }
 
     [Fact]

@@ -1,5 +1,7 @@
 using System.Net;
 using System.Net.Http.Json;
+using Microsoft.AspNetCore.Hosting;
+using Microsoft.Extensions.DependencyInjection;
 
 namespace Backend.Tests;
 
@@ -9,7 +11,7 @@ public class StartTests : IClassFixture<AppFixture>
     public StartTests(AppFixture fx) => this.fx = fx;
 
     [Fact]
-    public async Task Start_CreatesSchemaAndServesSwagger()
+    public async Task Start_CreatesSchemaServesSwaggerAndUploads()
     {
         var created = await fx.Client.PostAsJsonAsync("/api/classes", new { name = "Start" });
         Assert.Equal(HttpStatusCode.Created, created.StatusCode);
@@ -17,6 +19,12 @@ public class StartTests : IClassFixture<AppFixture>
         Assert.Equal("Start", read.GetProperty("data").GetProperty("name").GetString());
 
         Assert.Equal(HttpStatusCode.OK, (await fx.Client.GetAsync("/swagger/v1/swagger.json")).StatusCode);
+
+        var name = $"{Guid.NewGuid()}.txt";
+        var file = Path.Combine(fx.Factory.Services.GetRequiredService<IWebHostEnvironment>().WebRootPath, "uploads", name);
+        File.WriteAllText(file, "served");
+        try { Assert.Equal("served", await fx.Client.GetStringAsync("/uploads/" + name)); }
+        finally { File.Delete(file); }
     }
 
     [Fact]
