@@ -40,6 +40,12 @@ namespace galvotro.Controllers
             }
         }
 
+        [HttpGet("{id:int}")]
+        public async Task<IActionResult> GetByIdInPath(int id)
+        {
+            return await GetById(id);
+        }
+
         [HttpPost]
         [ProducesResponseType(typeof(Issue), 201)]
         public async Task<IActionResult> Create(Issue issue)
