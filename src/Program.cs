@@ -44,7 +44,7 @@ internal class Program
         }, ServiceLifetime.Scoped);
         //connect to the database
 
-        builder.Services.AddAuthentication("Bearer")
+        builder.Services.AddAuthentication(JwtBearerDefaults.AuthenticationScheme)
              .AddJwtBearer(x => {
                  x.TokenValidationParameters = new TokenValidationParameters()
                  {

@@ -24,7 +24,7 @@ namespace galvotro.Models
         {
             var TokenHandler = new JwtSecurityTokenHandler();
             var key = new SymmetricSecurityKey(Encoding.UTF8.GetBytes(SecretKey));
-            SigningCredentials SignIn = new SigningCredentials(key, "HS256");
+            SigningCredentials SignIn = new SigningCredentials(key, SecurityAlgorithms.HmacSha256);
 
             var claims = new Claim[]{
                 new Claim("Email",Email)
