@@ -27,14 +27,14 @@ namespace galvotro.Controllers
                 return BadRequest(ModelState);
             }
 
-            var Course = new Enroll
+            var enroll = new Enroll
             {
                 studentid = model.studentid,
                 courseid = model.courseid,
                 status = "1"
             };
 
-            _context.Enroll.Add(Course);
+            _context.Enroll.Add(enroll);
             await _context.SaveChangesAsync();
 
 
@@ -178,25 +178,25 @@ namespace galvotro.Controllers
 
         //Update Status 
         [HttpPut("ApproveEnrollment")]
-        public async Task<IActionResult> startSession(int id)
+        public async Task<IActionResult> ApproveEnrollment(int id)
 
         {
-            var course = await _context.Enroll.FindAsync(id);
+            var enroll = await _context.Enroll.FindAsync(id);
 
-            if (course == null)
+            if (enroll == null)
             {
                 return NotFound();
             }
-            course.status = "2";
+            enroll.status = "2";
 
 
-            _context.Entry(course).Property(c => c.status).IsModified = true;
+            _context.Entry(enroll).Property(c => c.status).IsModified = true;
             await _context.SaveChangesAsync();
            
 
             // Get course title from the related course
             var courseTitle = await _context.Courses
-                .Where(e => e.CourseId == course.courseid)
+                .Where(e => e.CourseId == enroll.courseid)
                 .Select(e => e.CourseTitle)
                 .FirstOrDefaultAsync();
 
@@ -204,7 +204,7 @@ namespace galvotro.Controllers
             var notification = new Notification
             {
 
-                UserName = course.studentid,
+                UserName = enroll.studentid,
                 Message = $"Your request to attend the {courseTitle} class has been approved.",
                 CreatedAt = DateTime.Now,
                 IsRead = false
@@ -222,30 +222,30 @@ namespace galvotro.Controllers
 
         //Update Status 
         [HttpPut("RejectEnrollment")]
-        public async Task<IActionResult> EndSession(int id)
+        public async Task<IActionResult> RejectEnrollment(int id)
 
         {
-            var course = await _context.Enroll.FindAsync(id);
+            var enroll = await _context.Enroll.FindAsync(id);
 
-            if (course == null)
+            if (enroll == null)
             {
                 return NotFound();
             }
-            course.status = "3";
+            enroll.status = "3";
 
 
-            _context.Entry(course).Property(c => c.status).IsModified = true;
+            _context.Entry(enroll).Property(c => c.status).IsModified = true;
             await _context.SaveChangesAsync();
 
             var courseTitle = await _context.Courses
-                .Where(e => e.CourseId == course.courseid)
+                .Where(e => e.CourseId == enroll.courseid)
                 .Select(e => e.CourseTitle)
                 .FirstOrDefaultAsync();
 
             var notification = new Notification
             {
 
-                UserName = course.studentid,
+                UserName = enroll.studentid,
                 Message = $"Your request to attend the {courseTitle} class has been rejected.",
                 CreatedAt = DateTime.Now,
                 IsRead = false
