@@ -28,15 +28,15 @@ namespace galvotro.Controllers
 
 
         [HttpPost]
-        public async Task<IActionResult> CreateUser([FromBody] classes classess)
+        public async Task<IActionResult> CreateClass([FromBody] classes classess)
         {
             if (classess == null || string.IsNullOrWhiteSpace(classess.name))
             {
                 return BadRequest("Invalid classes data.");
             }
 
-            var existingUser = await _context.classes.FirstOrDefaultAsync(u => u.name == classess.name);
-            if (existingUser != null)
+            var existingClass = await _context.classes.FirstOrDefaultAsync(u => u.name == classess.name);
+            if (existingClass != null)
             {
                 return Conflict("classes already exists.");
             }
@@ -67,12 +67,12 @@ namespace galvotro.Controllers
         [HttpGet("GetAllClasses")]
         public async Task<IActionResult> GetAllClasses()
         {
-            var users = await _context.classes.ToListAsync();
+            var classes = await _context.classes.ToListAsync();
             return Ok(new ApiResponse
             {
                 Status = true,
                 Message = "classes fetched successfully.",
-                Data = users
+                Data = classes
             });
         }
 
