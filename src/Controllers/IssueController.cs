@@ -19,8 +19,7 @@ namespace galvotro.Controllers
         [HttpGet]
         public async Task<IEnumerable<Issue>> Get()
         {
-            var issue = await _context.Issues.ToListAsync();
-            return issue;
+            return await _context.Issues.ToListAsync();
         }
 
         [HttpGet("id")]
