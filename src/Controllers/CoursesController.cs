@@ -292,7 +292,7 @@ namespace galvotro.Controllers
                 });
             }
 
-            // 1. Check if the caller is an admin among those IDs
+            // Check if the caller is an admin among those IDs
             var users = await _context.Users
                 .Where(u => createdby.Contains(u.Id))
                 .ToListAsync();
@@ -384,7 +384,7 @@ namespace galvotro.Controllers
                 });
             }
 
-            // 1. Check if the caller is an admin among those IDs
+            // Check if the caller is an admin among those IDs
             var users = await _context.Users
                 .Where(u => createdby.Contains(u.Id))
                 .ToListAsync();

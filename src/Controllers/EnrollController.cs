@@ -73,12 +73,12 @@ namespace galvotro.Controllers
         [HttpGet("GetEnrollByStudentId")]
         public async Task<IActionResult> GetEnrollByStudentId([FromQuery] int studentid)
         {
-            // Step 1: Fetch raw data from DB
+            // Fetch raw data from DB
             var rawEnroll = await _context.Enrollview
                 .Where(a => a.studentid == studentid)
                 .ToListAsync();
 
-            // Step 2: Check if any data was found
+            // Check if any data was found
             if (rawEnroll == null || !rawEnroll.Any())
             {
                 var notFoundResponse = new ApiResponse
@@ -91,7 +91,7 @@ namespace galvotro.Controllers
                 return NotFound(notFoundResponse);
             }
 
-            // Step 3: Trim status using LINQ to Objects
+            // Trim status using LINQ to Objects
             var enrollList = rawEnroll.Select(c => new Enrollview
             {
                 id = c.id,
@@ -104,7 +104,7 @@ namespace galvotro.Controllers
                 CourseId = c.CourseId
             }).ToList();
 
-            // Step 4: Return wrapped response
+            // Return wrapped response
             var response = new ApiResponse
             {
                 Status = true,
@@ -123,7 +123,7 @@ namespace galvotro.Controllers
         {
 
             List<Enrollview> enrollList;
-            // Step 1: Fetch raw data from DB
+            // Fetch raw data from DB
 
 
             if (userRole == "1" && await _context.Users.AnyAsync(u => u.UserRole == "1" && u.Email == User.FindFirstValue("Email"))) // Teacher
@@ -149,7 +149,7 @@ namespace galvotro.Controllers
                 return NotFound(notFoundResponse);
             }
 
-            // Step 3: Map using LINQ to Objects
+            // Map using LINQ to Objects
             var enrollmentList = enrollList.Select(c => new Enrollview
             {
                 id = c.id,
@@ -163,7 +163,7 @@ namespace galvotro.Controllers
                 createdby = c.createdby
             }).ToList();
 
-            // Step 4: Return wrapped response
+            // Return wrapped response
             var response = new ApiResponse
             {
                 Status = true,
